@@ -5,10 +5,12 @@ using System.Security;
 using System.Xml;
 
 internal partial class Module1 {
-    private const int EngineFlickrHandleOffset = 60;
-    private const int EngineFrobOffset = 64;
-    private const int EngineUserIdOffset = 68;
-    private const int EngineTokenOffset = 76;
+    private static readonly int EngineFlickrHandleOffset = 15 * IntPtr.Size;
+    private static readonly int EngineFrobOffset = 16 * IntPtr.Size;
+    private static readonly int EngineUserIdOffset = 17 * IntPtr.Size;
+    private static readonly int EngineTokenOffset = 19 * IntPtr.Size;
+    private static readonly int EngineExceptionOffset = 20 * IntPtr.Size;
+    private static readonly int EngineExceptionTraceOffset = 21 * IntPtr.Size;
 
     [DllImport("msvcrt.dll", EntryPoint = "??2@YAPAXI@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -50,6 +52,7 @@ internal partial class Module1 {
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe double _wtof(ushort* p0);
 
+    [DllImport("msvcrt.dll", EntryPoint = "??_U@YAPAXI@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* NewArray(uint p0);
@@ -246,14 +249,14 @@ internal partial class Module1 {
     }
 
     internal static unsafe FKContact* GetContact(flickrEngine* engine, ushort* userId) {
-        FKContact* contact = (FKContact*)@new(24u);
-        memset(contact, 0, 24u);
+        FKContact* contact = (FKContact*)@new((uint)(6 * IntPtr.Size));
+        memset(contact, 0, (uint)(6 * IntPtr.Size));
         try {
             FlickrNet.Flickr flickr = GetFlickrFromHandle(*(void**)((byte*)engine + EngineFlickrHandleOffset));
             FlickrNet.Person person = flickr.PeopleGetInfo(new string((char*)userId));
-            *(ushort**)((byte*)contact + 8) = String2wstr(person.BuddyIconUrl.AbsoluteUri);
-            *(ushort**)((byte*)contact + 20) = String2wstr(person.Location);
-            *(ushort**)((byte*)contact + 4) = String2wstr(person.UserName);
+            *(ushort**)((byte*)contact + 2 * IntPtr.Size) = String2wstr(person.BuddyIconUrl.AbsoluteUri);
+            *(ushort**)((byte*)contact + 5 * IntPtr.Size) = String2wstr(person.Location);
+            *(ushort**)((byte*)contact + 1 * IntPtr.Size) = String2wstr(person.UserName);
             *(ushort**)contact = String2wstr(person.UserId);
         } catch (Exception ex) {
             OutputDebugException(ex);
@@ -353,13 +356,13 @@ internal partial class Module1 {
     }
 
     internal static unsafe flickrAlbum* CreateAlbum(flickrEngine* engine, ushort* szTitle, ushort* primaryPhotoID) {
-        flickrAlbum* album = (flickrAlbum*)@new(24u);
-        memset(album, 0, 24u);
+        flickrAlbum* album = (flickrAlbum*)@new((uint)(6 * IntPtr.Size));
+        memset(album, 0, (uint)(6 * IntPtr.Size));
         try {
             FlickrNet.Flickr flickr = GetFlickrFromHandle(*(void**)((byte*)engine + EngineFlickrHandleOffset));
             FlickrNet.Photoset photoset = flickr.PhotosetsCreate(new string((char*)szTitle), new string((char*)primaryPhotoID));
             *(ushort**)album = String2wstr(photoset.PhotosetId);
-            *(ushort**)((byte*)album + 16) = String2wstr(photoset.Url);
+            *(ushort**)((byte*)album + 4 * IntPtr.Size) = String2wstr(photoset.Url);
         } catch (Exception ex) {
             OutputDebugException(ex);
             oa(jz, String2wstr(ex.GetBaseException().Message));
@@ -452,7 +455,6 @@ internal partial class Module1 {
             for (count = 0; count < data.Length; count++) {
                 buffer[count] = data[count];
             }
-            count = count - 1;
             *szSize = count;
         } catch (Exception ex) {
             OutputDebugException(ex);
@@ -574,13 +576,13 @@ internal partial class Module1 {
             if (persons.Count > 0) {
                 uint tagCount = (uint)persons.Count;
                 uint byteCount;
-                if (tagCount <= 153391689u) {
-                    byteCount = tagCount * 28u;
+                if (tagCount <= uint.MaxValue / (uint)(24 + IntPtr.Size)) {
+                    byteCount = tagCount * (uint)(24 + IntPtr.Size);
                 } else {
                     byteCount = uint.MaxValue;
                 }
                 *ppTags = (flickrPeopleTag*)NewArray(byteCount);
-                memset(*ppTags, 0, (uint)(persons.Count * 28));
+                memset(*ppTags, 0, (uint)(persons.Count * (24 + IntPtr.Size)));
                 for (int i = 0; i < persons.Count; i++) {
                     XmlElement person = (XmlElement)persons[i];
                     string userName = person.GetAttribute("username");
@@ -588,7 +590,7 @@ internal partial class Module1 {
                     string width = person.GetAttribute("w");
                     string x = person.GetAttribute("x");
                     string y = person.GetAttribute("y");
-                    byte* tag = (byte*)*ppTags + i * 28;
+                    byte* tag = (byte*)*ppTags + i * (24 + IntPtr.Size);
                     *(float*)tag = String2Float(x);
                     *(float*)(tag + 4) = String2Float(y);
                     *(int*)(tag + 16) = String2INT32(width);
@@ -796,10 +798,10 @@ internal partial class Module1 {
             return;
         }
         DeleteMember(pContact, 0);
-        DeleteMember(pContact, 4);
-        DeleteMember(pContact, 8);
-        DeleteMember(pContact, 12);
-        DeleteMember(pContact, 20);
+        DeleteMember(pContact, 1 * IntPtr.Size);
+        DeleteMember(pContact, 2 * IntPtr.Size);
+        DeleteMember(pContact, 3 * IntPtr.Size);
+        DeleteMember(pContact, 5 * IntPtr.Size);
         delete(pContact);
     }
 
@@ -808,10 +810,10 @@ internal partial class Module1 {
             return;
         }
         DeleteMember(pAlbum, 0);
-        DeleteMember(pAlbum, 4);
-        DeleteMember(pAlbum, 8);
-        DeleteMember(pAlbum, 12);
-        DeleteMember(pAlbum, 16);
+        DeleteMember(pAlbum, 1 * IntPtr.Size);
+        DeleteMember(pAlbum, 2 * IntPtr.Size);
+        DeleteMember(pAlbum, 3 * IntPtr.Size);
+        DeleteMember(pAlbum, 4 * IntPtr.Size);
         delete(pAlbum);
     }
 
