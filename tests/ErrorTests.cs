@@ -27,12 +27,12 @@ public unsafe class ErrorTests : EngineTest {
     }
 
     [Fact]
-    public void PhotoCallsFailForUnknownPhotos() {
+    public void AlbumAndTagsRefused() {
         SignIn();
         Assert.True(Module1.FKCreateAlbum(h, W("Empty"), W("42")) == null);
         Assert.Equal("Photo not found", Error);
         ushort** tags = stackalloc ushort*[1];
-        Assert.False(Module1.FKAddTags(h, W(Upload(Image(640, 480))), tags, 0));
+        Assert.False(Module1.FKAddTags(h, W("42"), tags, 0));
         Assert.Null(Error);
     }
 }

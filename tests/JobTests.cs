@@ -189,13 +189,15 @@ public unsafe class JobTests : EngineTest {
 
     [Fact]
     public void ExceptionTraceKeepsTheLastFailureWhileOpen() {
-        Assert.False(Module1.FKAddPhotoToFavorite(h, W("1")));
-        Assert.Equal("User not logged in / Insufficient permissions", Error);
+        long time;
+        bool favourite;
+        Assert.False(Module1.FKGetPhotoUploadTimeAndFavourite(h, &time, &favourite, W("42")));
+        Assert.Equal("Photo not found", Error);
         FKContact* contact = Module1.FKGetContact(h, W(Member));
         Assert.Null(Error);
         Module1.FKReleaseContact(contact);
         Module1.FKCloseExceptionTrace(h);
-        Assert.True(Module1.FKGetContact(h, W("nobody")) == null);
+        Assert.False(Module1.FKGetPhotoUploadTimeAndFavourite(h, &time, &favourite, W("42")));
         Assert.Null(Error);
     }
 
