@@ -108,6 +108,9 @@ namespace FlickrNet {
 
         private static string NewId() => Interlocked.Increment(ref lastId).ToString();
 
+        // A frob or a token: a new id with a random part.
+        private static string NewKey() => NewId() + "-" + Guid.NewGuid().ToString("N").Substring(0, 16);
+
         private static string[] Member(string userId) =>
             members.FirstOrDefault(member => member[0] == userId) ?? throw new FlickrApiException("User not found");
 
@@ -126,7 +129,7 @@ namespace FlickrNet {
 
         public string AuthGetFrob() {
             lock (sync) {
-                string frob = NewId() + "-" + Guid.NewGuid().ToString("N").Substring(0, 16);
+                string frob = NewKey();
                 frobs.Add(frob);
                 return frob;
             }
@@ -141,7 +144,7 @@ namespace FlickrNet {
                 if (!frobs.Remove(frob)) {
                     throw new FlickrApiException("Invalid frob");
                 }
-                string token = NewId() + "-" + Guid.NewGuid().ToString("N").Substring(0, 16);
+                string token = NewKey();
                 tokens.Add(token);
                 return new Auth { Token = token, User = new FoundUser { UserId = Account } };
             }
