@@ -7,15 +7,15 @@ using System.Threading;
 internal partial class Module1 {
     private const uint INTERNET_OPTION_END_BROWSER_SESSION = 42u;
 
-    internal static unsafe flickrEngine* jz;
+    internal static unsafe flickrEngine* CurrentEngine;
 
     [DllImport("wininet.dll", EntryPoint = "InternetSetOptionW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int InternetSetOption(void* p0, uint p1, void* p2, uint p3);
 
-    internal static unsafe void oa(flickrEngine* engine, ushort* message) {
-        jz = engine;
+    internal static unsafe void SetException(flickrEngine* engine, ushort* message) {
+        CurrentEngine = engine;
         if (engine != null && *(int*)((byte*)engine + EngineExceptionTraceOffset) != 0) {
             message = (ushort*)Interlocked.Exchange(ref *(IntPtr*)((byte*)engine + EngineExceptionOffset), new IntPtr(message));
         }
@@ -24,16 +24,16 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe void ny(flickrEngine* engine) {
+    internal static unsafe void OpenExceptionTrace(flickrEngine* engine) {
         *(int*)((byte*)engine + EngineExceptionTraceOffset) = 1;
     }
 
-    internal static unsafe void nz(flickrEngine* engine) {
-        oa(engine, null);
+    internal static unsafe void CloseExceptionTrace(flickrEngine* engine) {
+        SetException(engine, null);
         *(int*)((byte*)engine + EngineExceptionTraceOffset) = 0;
     }
 
-    internal static unsafe ushort* ob(flickrEngine* engine) {
+    internal static unsafe ushort* GetException(flickrEngine* engine) {
         return *(ushort**)((byte*)engine + EngineExceptionOffset);
     }
 
@@ -53,7 +53,7 @@ internal partial class Module1 {
             }
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;
@@ -70,7 +70,7 @@ internal partial class Module1 {
             DeleteArray(urlText);
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             return 0;
         }
         return 1;
@@ -85,7 +85,7 @@ internal partial class Module1 {
                 *(ushort**)((byte*)engine + EngineUserIdOffset) = String2wstr(auth.User.UserId);
             } catch (Exception ex) {
                 OutputDebugException(ex);
-                oa(jz, String2wstr(ex.GetBaseException().Message));
+                SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
                 return null;
             }
         }
@@ -101,7 +101,7 @@ internal partial class Module1 {
             *bIsFavourite = info.IsFavorite;
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;
@@ -114,7 +114,7 @@ internal partial class Module1 {
             flickr.PhotosDelete(new string((char*)photoId));
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;
@@ -134,7 +134,7 @@ internal partial class Module1 {
             }
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;

@@ -203,7 +203,7 @@ internal partial class Module1 {
             }
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             url = string.Empty;
         }
         return url;
@@ -223,7 +223,7 @@ internal partial class Module1 {
             *(ushort**)((byte*)engine + EngineUserIdOffset) = String2wstr(auth.User.UserId);
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;
@@ -242,7 +242,7 @@ internal partial class Module1 {
             *(bool*)((byte*)pStatus + 56) = status.IsPro;
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;
@@ -260,7 +260,7 @@ internal partial class Module1 {
             *(ushort**)contact = String2wstr(person.UserId);
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             ReleaseContact(contact);
             contact = null;
         }
@@ -349,7 +349,7 @@ internal partial class Module1 {
             }
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             return false;
         }
         return true;
@@ -365,7 +365,7 @@ internal partial class Module1 {
             *(ushort**)((byte*)album + 4 * IntPtr.Size) = String2wstr(photoset.Url);
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             ReleaseAlbum(album);
             album = null;
         }
@@ -385,7 +385,7 @@ internal partial class Module1 {
             }
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;
@@ -398,7 +398,7 @@ internal partial class Module1 {
             result = flickr.FavoritesRemove(new string((char*)photoID));
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;
@@ -411,7 +411,7 @@ internal partial class Module1 {
             result = flickr.FavoritesAdd(new string((char*)photoID));
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;
@@ -424,7 +424,7 @@ internal partial class Module1 {
             flickr.PhotosCommentsAddComment(new string((char*)photoId), new string((char*)commentText));
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;
@@ -437,7 +437,7 @@ internal partial class Module1 {
             flickr.PhotosCommentsDeleteComment(new string((char*)commentId));
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;
@@ -458,7 +458,7 @@ internal partial class Module1 {
             *szSize = count;
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             if (buffer != null) {
                 DeleteArray(buffer);
             }
@@ -475,7 +475,7 @@ internal partial class Module1 {
             client.DownloadFile(new string((char*)url), new string((char*)localPath));
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;
@@ -488,7 +488,7 @@ internal partial class Module1 {
             flickr.PhotosAddPeoples(new string((char*)photoId), new string((char*)userId), person_x, person_y, person_w, person_h);
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;
@@ -508,7 +508,7 @@ internal partial class Module1 {
             flickr.PhotosAddTags(new string((char*)photoId), tags);
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             result = false;
         }
         return result;
@@ -520,7 +520,7 @@ internal partial class Module1 {
             flickr.PhotosetsAddPhoto(new string((char*)szAlbumID), new string((char*)photoID));
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             return false;
         }
         return true;
@@ -537,7 +537,7 @@ internal partial class Module1 {
             }
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
             return false;
         }
         return true;
@@ -553,7 +553,7 @@ internal partial class Module1 {
             flickr.abortRequest(threadId);
         } catch (Exception ex) {
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
         }
     }
 
@@ -603,56 +603,56 @@ internal partial class Module1 {
         } catch (Exception ex) {
             result = false;
             OutputDebugException(ex);
-            oa(jz, String2wstr(ex.GetBaseException().Message));
+            SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
         }
         return result;
     }
 
     internal static unsafe bool FKInitSession(void* hFlickr, ushort* authToken) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return oo(engine, authToken);
     }
 
     internal static unsafe flickrAlbum* FKCreateAlbum(void* hFlickr, ushort* szTitle, ushort* primaryPhotoID) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return CreateAlbum(engine, szTitle, primaryPhotoID);
     }
 
     internal static unsafe bool FKAddPhotoToAlbum(void* hFlickr, ushort* albumID, ushort* photoID) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return AddPhotoToAlbum(engine, albumID, photoID);
     }
 
     internal static unsafe bool FKUploadPhoto(void* hFlickr, ushort* szLocalPath, ushort* szTitle, ushort* photoID) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return UploadPhoto(engine, szLocalPath, szTitle, photoID);
     }
 
     internal static unsafe byte* FKDownloadThumbnail(void* hFlickr, ushort* szUrl, int* szSize) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return DownloadThumbnail(engine, szUrl, szSize);
     }
 
     internal static unsafe bool FKDeletePhoto(void* hFlickr, ushort* lpszPhotoID) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return pv(engine, lpszPhotoID);
     }
 
     internal static unsafe int FKCalUrl(void* hFlickr, ushort* url) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return om(engine, url);
     }
 
     internal static unsafe bool FKInitSessionAfterAuthorized(void* hFlickr) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return InitSessionAfterAuthorized(engine);
     }
 
@@ -661,49 +661,49 @@ internal partial class Module1 {
             return null;
         }
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return ou(engine, bForce);
     }
 
     internal static unsafe bool FKGetPhotoSizeAndURL(void* hFlickr, int* width, int* height, ushort* pszThumbURL, ushort* pszLargeThumbURL, ushort* pszURL, ushort* szPhotoID) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return GetPhotoSizeAndUrls(engine, szPhotoID, width, height, pszThumbURL, pszLargeThumbURL, pszURL);
     }
 
     internal static unsafe bool FKGetPhotoUploadTimeAndFavourite(void* hFlickr, long* timeUpload, bool* bIsFavourite, ushort* szPhotoID) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return pg(engine, timeUpload, bIsFavourite, szPhotoID);
     }
 
     internal static unsafe ushort* FKToken(void* hFlickr) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return GetTokenPointer(engine);
     }
 
     internal static unsafe bool FKGetUploadLimit(void* hFlickr, FKUploadLimit* status) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return GetUploadStatus(engine, status);
     }
 
     internal static unsafe bool FKAddCommentToPhoto(void* hFlickr, ushort* photoID, ushort* str) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return AddCommentToPhoto(engine, photoID, str);
     }
 
     internal static unsafe bool FKAddPhotoToFavorite(void* hFlickr, ushort* photoID) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return AddToFavorites(engine, photoID);
     }
 
     internal static unsafe bool FKRemovePhotoFromFav(void* hFlickr, ushort* photoID) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return RemoveFromFavorites(engine, photoID);
     }
 
@@ -723,23 +723,23 @@ internal partial class Module1 {
 
     internal static unsafe FKContact* FKGetContact(void* hFlickr, ushort* userId) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return GetContact(engine, userId);
     }
 
     internal static unsafe void FKOpenExceptionTrace(void* hFlickr) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        ny(engine);
+        OpenExceptionTrace(engine);
     }
 
     internal static unsafe void FKCloseExceptionTrace(void* hFlickr) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        nz(engine);
+        CloseExceptionTrace(engine);
     }
 
     internal static unsafe ushort* FKGetException(void* hFlickr) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        return ob(engine);
+        return GetException(engine);
     }
 
     internal static void FKClearCookie() {
@@ -748,31 +748,31 @@ internal partial class Module1 {
 
     internal static unsafe void FKCancelRequest(void* hFlickr, int threadId) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         CancelRequest(engine, threadId);
     }
 
     internal static unsafe bool FKAddPeopleTag(void* hFlickr, ushort* photoId, ushort* userId, int person_x, int person_y, int person_w, int person_h) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return AddPeopleTag(engine, photoId, userId, person_x, person_y, person_w, person_h);
     }
 
     internal static unsafe bool FKAddTags(void* hFlickr, ushort* photoId, ushort** strTags, int count) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return AddTags(engine, photoId, strTags, count);
     }
 
     internal static unsafe bool FKPeopleTags(void* hFlickr, ushort* photoId, flickrPeopleTag** ppTags, int* count) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return GetPeopleTags(engine, photoId, ppTags, count);
     }
 
     internal static unsafe bool FKTags(void* hFlickr, ushort* photoId, ushort*** ppKeywordTags, int* count) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
-        oa(engine, null);
+        SetException(engine, null);
         return py(engine, photoId, ppKeywordTags, count);
     }
 

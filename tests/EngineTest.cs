@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 
-// Module1 keeps the engine of the call in progress in one static (jz): one test at a time.
+// Module1 keeps the engine of the call in progress in one static (CurrentEngine): one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // An engine of sizeof(flickrEngine), called as the host calls it, its blocks read at pointer slots.
