@@ -37,7 +37,7 @@ internal partial class Module1 {
         return *(ushort**)((byte*)engine + EngineExceptionOffset);
     }
 
-    internal static unsafe bool oo(flickrEngine* engine, ushort* authToken) {
+    internal static unsafe bool InitSession(flickrEngine* engine, ushort* authToken) {
         bool result = true;
         try {
             void** handle = (void**)((byte*)engine + EngineFlickrHandleOffset);
@@ -59,7 +59,7 @@ internal partial class Module1 {
         return result;
     }
 
-    internal static unsafe int om(flickrEngine* engine, ushort* url) {
+    internal static unsafe int CalcUrl(flickrEngine* engine, ushort* url) {
         try {
             FlickrNet.Flickr flickr = GetFlickrFromHandle(*(void**)((byte*)engine + EngineFlickrHandleOffset));
             string frob = flickr.AuthGetFrob();
@@ -76,7 +76,7 @@ internal partial class Module1 {
         return 1;
     }
 
-    internal static unsafe FKContact* ou(flickrEngine* engine, bool bForce) {
+    internal static unsafe FKContact* GetOwner(flickrEngine* engine, bool bForce) {
         if (bForce) {
             try {
                 FlickrNet.Flickr flickr = GetFlickrFromHandle(*(void**)((byte*)engine + EngineFlickrHandleOffset));
@@ -92,7 +92,7 @@ internal partial class Module1 {
         return GetContact(engine, *(ushort**)((byte*)engine + EngineUserIdOffset));
     }
 
-    internal static unsafe bool pg(flickrEngine* engine, long* timeUpload, bool* bIsFavourite, ushort* szPhotoID) {
+    internal static unsafe bool GetPhotoUploadTimeAndFavourite(flickrEngine* engine, long* timeUpload, bool* bIsFavourite, ushort* szPhotoID) {
         bool result = true;
         try {
             FlickrNet.Flickr flickr = GetFlickrFromHandle(*(void**)((byte*)engine + EngineFlickrHandleOffset));
@@ -107,7 +107,7 @@ internal partial class Module1 {
         return result;
     }
 
-    internal static unsafe bool pv(flickrEngine* engine, ushort* photoId) {
+    internal static unsafe bool DeletePhoto(flickrEngine* engine, ushort* photoId) {
         bool result = true;
         try {
             FlickrNet.Flickr flickr = GetFlickrFromHandle(*(void**)((byte*)engine + EngineFlickrHandleOffset));
@@ -120,7 +120,7 @@ internal partial class Module1 {
         return result;
     }
 
-    internal static unsafe bool py(flickrEngine* engine, ushort* photoId, ushort*** ppKeywordTags, int* count) {
+    internal static unsafe bool GetTags(flickrEngine* engine, ushort* photoId, ushort*** ppKeywordTags, int* count) {
         bool result = true;
         try {
             FlickrNet.Flickr flickr = GetFlickrFromHandle(*(void**)((byte*)engine + EngineFlickrHandleOffset));
@@ -140,7 +140,7 @@ internal partial class Module1 {
         return result;
     }
 
-    internal static unsafe void oq() {
+    internal static unsafe void ClearCookie() {
         InternetSetOption(null, INTERNET_OPTION_END_BROWSER_SESSION, null, 0u);
     }
 }

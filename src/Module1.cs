@@ -611,7 +611,7 @@ internal partial class Module1 {
     internal static unsafe bool FKInitSession(void* hFlickr, ushort* authToken) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
         SetException(engine, null);
-        return oo(engine, authToken);
+        return InitSession(engine, authToken);
     }
 
     internal static unsafe flickrAlbum* FKCreateAlbum(void* hFlickr, ushort* szTitle, ushort* primaryPhotoID) {
@@ -641,13 +641,13 @@ internal partial class Module1 {
     internal static unsafe bool FKDeletePhoto(void* hFlickr, ushort* lpszPhotoID) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
         SetException(engine, null);
-        return pv(engine, lpszPhotoID);
+        return DeletePhoto(engine, lpszPhotoID);
     }
 
     internal static unsafe int FKCalUrl(void* hFlickr, ushort* url) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
         SetException(engine, null);
-        return om(engine, url);
+        return CalcUrl(engine, url);
     }
 
     internal static unsafe bool FKInitSessionAfterAuthorized(void* hFlickr) {
@@ -662,7 +662,7 @@ internal partial class Module1 {
         }
         flickrEngine* engine = (flickrEngine*)hFlickr;
         SetException(engine, null);
-        return ou(engine, bForce);
+        return GetOwner(engine, bForce);
     }
 
     internal static unsafe bool FKGetPhotoSizeAndURL(void* hFlickr, int* width, int* height, ushort* pszThumbURL, ushort* pszLargeThumbURL, ushort* pszURL, ushort* szPhotoID) {
@@ -674,7 +674,7 @@ internal partial class Module1 {
     internal static unsafe bool FKGetPhotoUploadTimeAndFavourite(void* hFlickr, long* timeUpload, bool* bIsFavourite, ushort* szPhotoID) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
         SetException(engine, null);
-        return pg(engine, timeUpload, bIsFavourite, szPhotoID);
+        return GetPhotoUploadTimeAndFavourite(engine, timeUpload, bIsFavourite, szPhotoID);
     }
 
     internal static unsafe ushort* FKToken(void* hFlickr) {
@@ -743,7 +743,7 @@ internal partial class Module1 {
     }
 
     internal static void FKClearCookie() {
-        oq();
+        ClearCookie();
     }
 
     internal static unsafe void FKCancelRequest(void* hFlickr, int threadId) {
@@ -773,7 +773,7 @@ internal partial class Module1 {
     internal static unsafe bool FKTags(void* hFlickr, ushort* photoId, ushort*** ppKeywordTags, int* count) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
         SetException(engine, null);
-        return py(engine, photoId, ppKeywordTags, count);
+        return GetTags(engine, photoId, ppKeywordTags, count);
     }
 
     internal static unsafe FlickrNet.Flickr GetFlickrFromHandle(void* pHandle) {
