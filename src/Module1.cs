@@ -149,14 +149,14 @@ internal partial class Module1 {
         return value;
     }
 
-    internal static XmlNodeList GetDataListFromXml(ref XmlDocument doc, ref XmlNamespaceManager nsgr, string xml, string nodeName) {
+    internal static XmlNodeList GetDataListFromXml(ref XmlDocument doc, ref XmlNamespaceManager nsmgr, string xml, string nodeName) {
         doc = new XmlDocument();
         doc.XmlResolver = null;
         doc.LoadXml(xml);
         XmlNode root = doc.DocumentElement;
-        nsgr = new XmlNamespaceManager(doc.NameTable);
-        nsgr.AddNamespace("ns", root.NamespaceURI);
-        return root.SelectNodes(string.Format("ns:{0}", nodeName), nsgr);
+        nsmgr = new XmlNamespaceManager(doc.NameTable);
+        nsmgr.AddNamespace("ns", root.NamespaceURI);
+        return root.SelectNodes(string.Format("ns:{0}", nodeName), nsmgr);
     }
 
     internal static string DeserializeData(XmlNode node, XmlNamespaceManager nsmgr, string paramStr) {
@@ -275,7 +275,7 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe bool GetPhotoSizeAndUrls(flickrEngine* engine, ushort* pszPhotoID, int* szWidth, int* szHeight, ushort* pszThumbURL, ushort* pszLargeThumbURL, ushort* pszURL) {
+    internal static unsafe bool GetPhotoSizeAndUrls(flickrEngine* engine, ushort* pszPhotoID, int* width, int* height, ushort* pszThumbURL, ushort* pszLargeThumbURL, ushort* pszURL) {
         if (pszPhotoID == null) {
             return false;
         }
@@ -311,12 +311,12 @@ internal partial class Module1 {
                 photoSize = large ?? medium ?? small ?? thumbnail;
             }
             if (photoSize != null) {
-                *szWidth = photoSize.Width;
-                *szHeight = photoSize.Height;
+                *width = photoSize.Width;
+                *height = photoSize.Height;
                 url = String2wstr(photoSize.Source);
             } else {
-                *szHeight = 0;
-                *szWidth = 0;
+                *height = 0;
+                *width = 0;
                 url = null;
             }
 
@@ -443,9 +443,9 @@ internal partial class Module1 {
         return result;
     }
 
-    internal static unsafe byte* DownloadThumbnail(flickrEngine* engine, ushort* szUrl, int* szSize) {
+    internal static unsafe byte* DownloadThumbnail(flickrEngine* engine, ushort* szUrl, int* size) {
         byte* buffer = null;
-        *szSize = 0;
+        *size = 0;
         try {
             System.Net.WebClient client = new System.Net.WebClient();
             ProxySetting.ProxySettings.ApplyProxy(client);
@@ -455,7 +455,7 @@ internal partial class Module1 {
             for (count = 0; count < data.Length; count++) {
                 buffer[count] = data[count];
             }
-            *szSize = count;
+            *size = count;
         } catch (Exception ex) {
             OutputDebugException(ex);
             SetException(CurrentEngine, String2wstr(ex.GetBaseException().Message));
@@ -632,10 +632,10 @@ internal partial class Module1 {
         return UploadPhoto(engine, szLocalPath, szTitle, photoID);
     }
 
-    internal static unsafe byte* FKDownloadThumbnail(void* hFlickr, ushort* szUrl, int* szSize) {
+    internal static unsafe byte* FKDownloadThumbnail(void* hFlickr, ushort* szUrl, int* size) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
         SetException(engine, null);
-        return DownloadThumbnail(engine, szUrl, szSize);
+        return DownloadThumbnail(engine, szUrl, size);
     }
 
     internal static unsafe bool FKDeletePhoto(void* hFlickr, ushort* lpszPhotoID) {
@@ -689,10 +689,10 @@ internal partial class Module1 {
         return GetUploadStatus(engine, status);
     }
 
-    internal static unsafe bool FKAddCommentToPhoto(void* hFlickr, ushort* photoID, ushort* str) {
+    internal static unsafe bool FKAddCommentToPhoto(void* hFlickr, ushort* photoID, ushort* commentText) {
         flickrEngine* engine = (flickrEngine*)hFlickr;
         SetException(engine, null);
-        return AddCommentToPhoto(engine, photoID, str);
+        return AddCommentToPhoto(engine, photoID, commentText);
     }
 
     internal static unsafe bool FKAddPhotoToFavorite(void* hFlickr, ushort* photoID) {
