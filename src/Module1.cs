@@ -115,7 +115,7 @@ internal partial class Module1 {
         }
         uint length = (uint)(strSrc.Length + 1);
         uint byteCount;
-        if (length <= 2147483647u) {
+        if (length <= int.MaxValue) {
             byteCount = length * 2u;
         } else {
             byteCount = uint.MaxValue;
