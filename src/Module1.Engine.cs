@@ -12,7 +12,7 @@ internal partial class Module1 {
     [DllImport("wininet.dll", EntryPoint = "InternetSetOptionW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int InternetSetOption(void* p0, uint p1, void* p2, uint p3);
+    public static extern unsafe int InternetSetOption(void* internet, uint option, void* buffer, uint bufferLength);
 
     internal static unsafe void SetException(flickrEngine* engine, ushort* message) {
         CurrentEngine = engine;

@@ -15,22 +15,22 @@ internal partial class Module1 {
     [DllImport("msvcrt.dll", EntryPoint = "??2@YAPAXI@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* @new(uint p0);
+    public static extern unsafe void* @new(uint size);
 
     [DllImport("msvcrt.dll", EntryPoint = "??3@YAXPAX@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void delete(void* p0);
+    public static extern unsafe void delete(void* block);
 
     [DllImport("msvcrt.dll", EntryPoint = "??_V@YAXPAX@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void DeleteArray(void* p0);
+    public static extern unsafe void DeleteArray(void* block);
 
     [DllImport("msvcrt.dll", EntryPoint = "wcscpy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe ushort* wcscpy(ushort* p0, ushort* p1);
+    public static extern unsafe ushort* wcscpy(ushort* destination, ushort* source);
 
     [DllImport("kernel32.dll", EntryPoint = "GetCurrentThreadId", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -40,47 +40,47 @@ internal partial class Module1 {
     [DllImport("kernel32.dll", EntryPoint = "OutputDebugStringW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void OutputDebugStringW(ushort* p0);
+    public static extern unsafe void OutputDebugStringW(ushort* text);
 
     [DllImport("msvcrt.dll", EntryPoint = "_wtoi", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int _wtoi(ushort* p0);
+    public static extern unsafe int _wtoi(ushort* text);
 
     [DllImport("msvcrt.dll", EntryPoint = "_wtof", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe double _wtof(ushort* p0);
+    public static extern unsafe double _wtof(ushort* text);
 
     [DllImport("msvcrt.dll", EntryPoint = "??_U@YAPAXI@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* NewArray(uint p0);
+    public static extern unsafe void* NewArray(uint size);
 
     [DllImport("msvcrt.dll", EntryPoint = "memset", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* memset(void* p0, int p1, uint p2);
+    public static extern unsafe void* memset(void* destination, int value, uint count);
 
     [DllImport("kernel32.dll", EntryPoint = "LeaveCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void LeaveCriticalSection(_RTL_CRITICAL_SECTION* p0);
+    public static extern unsafe void LeaveCriticalSection(_RTL_CRITICAL_SECTION* criticalSection);
 
     [DllImport("kernel32.dll", EntryPoint = "EnterCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void EnterCriticalSection(_RTL_CRITICAL_SECTION* p0);
+    public static extern unsafe void EnterCriticalSection(_RTL_CRITICAL_SECTION* criticalSection);
 
     [DllImport("kernel32.dll", EntryPoint = "DeleteCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void DeleteCriticalSection(_RTL_CRITICAL_SECTION* p0);
+    public static extern unsafe void DeleteCriticalSection(_RTL_CRITICAL_SECTION* criticalSection);
 
     [DllImport("kernel32.dll", EntryPoint = "InitializeCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* p0);
+    public static extern unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* criticalSection);
 
     internal static unsafe CSocialCritSec* InitSocialCritSec(CSocialCritSec* critSec) {
         InitializeCriticalSection((_RTL_CRITICAL_SECTION*)critSec);
